@@ -228,8 +228,9 @@ namespace BusinessObjects.Enterprise.OcaFramework {
                         m_session.LockModify();
 
                         // This is checked again under the write lock, because another thread may
-                        // have changed the state since the read lock was released.
-                        if (m_state == OK)
+                        // have changed the state since the read lock was released. A FAILED call
+                        // is invalidated and revalidated on this same pass.
+                        if (m_state == OK || m_state == FAILED)
                         {
                             if (ticket == m_failoverticket)
                             {

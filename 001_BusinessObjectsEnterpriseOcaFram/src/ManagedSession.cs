@@ -353,8 +353,8 @@ namespace BusinessObjects.Enterprise.OcaFramework
 
             string svrName = spec.Name;
 
-            // A snapshot of the entries is iterated so the map can be changed during the loop.
-            Set shotKeys = new Set((ICollection)m_services);
+            // A snapshot of the keys is iterated so the map can be changed during the loop.
+            Set shotKeys = new Set(m_services.Keys);
             IEnumerator i = shotKeys.GetEnumerator();
 
             while (i.MoveNext())
@@ -386,7 +386,7 @@ namespace BusinessObjects.Enterprise.OcaFramework
             }
 
             foreach (ManagedService ms in failedStatefuls)
-                m_services.Remove(ms);
+                Remove(ms);
 
             m_mgr.invalidateServer(spec, Uri);
             // This always throws, so callers never continue after a connection error.
