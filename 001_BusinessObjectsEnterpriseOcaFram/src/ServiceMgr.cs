@@ -64,7 +64,7 @@ namespace BusinessObjects.Enterprise.OcaFramework
         {
             lock (this)
             {
-                if (!m_failed.ContainsKey(spec.Name))
+                if (isServerValid(spec))
                 {
                     return spec.Name;
                 }
@@ -92,7 +92,7 @@ namespace BusinessObjects.Enterprise.OcaFramework
             {
                 int index = (start + i) % m_servers.Length;
                 ServerSpec server = m_servers[index];
-                if (server.Kind == spec.Kind && server.Cluster == spec.Cluster && !m_failed.ContainsKey(server.Name))
+                if (server.Kind == spec.Kind && server.Cluster == spec.Cluster && isServerValid(server))
                 {
                     return index;
                 }
