@@ -84,6 +84,26 @@ namespace Tests
         }
 
         [Fact]
+        public void CallThatFailsAfterAnotherCallFailedOverRetriesOnTheFreshStub()
+        {
+            Renumbered servers = new Renumbered();
+            ManagedService service = m_session.GetService("id", "echo", Spec("server1"), servers);
+            servers.Service = service;
+
+            Assert.Equal(2, service.invoke(Renumbered.Number, null, new Hashtable()));
+        }
+
+        [Fact]
+        public void UpgradedLockDowngradesBackToTheReaderLock()
+        {
+            m_session.LockRead();
+            m_session.LockUpgrade();
+            m_session.LockDowngrade();
+            m_session.ReleaseLock();
+            Assert.Throws<ApplicationException>(() => m_session.ReleaseLock());
+        }
+
+        [Fact]
         public void IrrecoverableExceptionReachesTheCallerAsItIs()
         {
             InvalidOperationException failure = new InvalidOperationException();
@@ -153,6 +173,53 @@ namespace Tests
             Assert.NotSame(killed, session.GetService("s", "echo", new ServerSpec(lone), stateful));
             Assert.StartsWith("ManagedService(7,", suspended.ToString());
             Assert.False(mgr.isServerValid(lone));
+        }
+    }
+
+    /// <summary>
+    /// Servers whose stubs are numbered by lookup. The first stub fails every call, and its first
+    /// call first makes a call of its own on the same service, which fails over to stub 2.
+    /// </summary>
+    internal class Renumbered : BusinessObjects.ThirdParty.OMG.CORBA.Object, IHelperFactory, IStubHelper
+    {
+        public static readonly MethodInfo Number = typeof(Renumbered).GetMethod("GetNumber");
+
+        public ManagedService Service;
+        private readonly Renumbered m_servers;
+        private readonly int m_number;
+        private int m_lookups;
+
+        public Renumbered()
+        {
+            m_servers = this;
+        }
+
+        private Renumbered(Renumbered servers, int number)
+        {
+            m_servers = servers;
+            m_number = number;
+        }
+
+        public int GetNumber()
+        {
+            ManagedService nested = m_servers.Service;
+            m_servers.Service = null;
+            if (nested != null)
+                nested.invoke(Number, null, new Hashtable());
+            if (m_number == 1)
+                throw new UNKNOWN();
+            return m_number;
+        }
+
+        public IStubHelper makeHelper() { return this; }
+        public bool isStateful() { return false; }
+        public bool isRecoverable(Exception e) { return e is UNKNOWN; }
+        public void release(object stub) { }
+        public object narrow(BusinessObjects.ThirdParty.OMG.CORBA.Object obj) { return obj; }
+
+        public BusinessObjects.ThirdParty.OMG.CORBA.Object getService(string svc, ServerSpec spec, string uri, string token)
+        {
+            return new Renumbered(this, ++m_lookups);
         }
     }
 }

@@ -137,7 +137,7 @@ namespace BusinessObjects.Enterprise.OcaFramework {
 
                 // invoke (SET MAX 5)
                 //
-                if (m_state == OK)
+                if (state == OK)
                 {
                     try
                     {
@@ -158,8 +158,9 @@ namespace BusinessObjects.Enterprise.OcaFramework {
 
                         
 
-                        // The live stub is invoked, not the snapshot taken above.
-                        object result = method.Invoke(m_stub, args);
+                        // The snapshot is invoked, so a concurrent invalidation cannot swap the stub
+                        // under this call.
+                        object result = method.Invoke(stub, args);
 
                         return result;
                     }
@@ -178,11 +179,11 @@ namespace BusinessObjects.Enterprise.OcaFramework {
                         // The remote fault is wrapped by reflection; the inner exception is what
                         // the helper classifies as recoverable or not.
                         Exception ex = e.GetBaseException();
-                        handleRecoverableException(ex, retries, numofRetries);
+                        handleRecoverableException(ex, retries, numofRetries, ticket);
                     }
                     catch (Exception ex)
                     {
-                        handleRecoverableException(ex, retries, numofRetries);
+                        handleRecoverableException(ex, retries, numofRetries, ticket);
                     }
                 }
                 else if (m_state == DEAD)
@@ -266,7 +267,9 @@ namespace BusinessObjects.Enterprise.OcaFramework {
                             }
                             else
                             {
-                                res = false;
+                                // Another thread has already revalidated, so the stub is fresh
+                                // and the call is retried.
+                                res = true;
                             }
 
                         }
@@ -368,14 +371,25 @@ namespace BusinessObjects.Enterprise.OcaFramework {
         }
         #endregion
         #region Private methods
-        private void handleRecoverableException(System.Exception ex, int retries, int numofRetries)
+        private void handleRecoverableException(System.Exception ex, int retries, int numofRetries, int ticket)
         {
             // The last permitted attempt is treated as irrecoverable, so the original exception
             // reaches the caller rather than a wrapped one.
             if (m_helper.isRecoverable(ex) && (retries < numofRetries))
             {
                 LOG.warn("invoke(): recoverable Exception", ex);
-                m_state = FAILED;
+                // Set under the session's lock, and only while the failed stub is still current,
+                // so the fresh OK state of another thread's revalidation is not overwritten.
+                m_session.LockModify();
+                try
+                {
+                    if (ticket == m_failoverticket)
+                        m_state = FAILED;
+                }
+                finally
+                {
+                    m_session.ReleaseLock();
+                }
             }
             else
             {

@@ -39,6 +39,7 @@ namespace BusinessObjects.Enterprise.OcaFramework
         private IDictionary m_services;
 
         private ReaderWriterLock m_rwlock;
+        private LockCookie m_lockCookie;
         /// <summary>
         /// Supplies ids for NEW_ID requests, as "und:0", "und:1" and so on; increments only under
         /// the modify lock.
@@ -656,13 +657,12 @@ namespace BusinessObjects.Enterprise.OcaFramework
 
         public void LockUpgrade()
         {
-            m_rwlock.UpgradeToWriterLock(-1);
+            m_lockCookie = m_rwlock.UpgradeToWriterLock(-1);
         }
 
         public void LockDowngrade()
         {
-            LockCookie lockCookie = new LockCookie();
-            m_rwlock.DowngradeFromWriterLock(ref lockCookie);
+            m_rwlock.DowngradeFromWriterLock(ref m_lockCookie);
         }
 
         /// <summary>
