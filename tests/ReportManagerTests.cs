@@ -126,6 +126,9 @@ namespace Tests
             IndexedTreeNode grandchild = (IndexedTreeNode)topA.Nodes[1].Nodes[0];
             Assert.Equal(new object[] { "grandchild", 4, true }, new object[] { grandchild.Text, grandchild.tableIndex, grandchild.isDBItem });
             Assert.Empty(grandchild.Nodes);
+
+            TreeNode built = PopulateTreeFromDataset.Populate("catalog", table, "parent", "key", "text").Nodes.Cast<TreeNode>().Single();
+            Assert.Equal(new[] { "catalog", "top a", "top b" }, new[] { built.Text, built.Nodes[0].Text, built.Nodes[1].Text });
         }
 
         [Fact]

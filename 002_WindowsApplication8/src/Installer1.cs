@@ -35,7 +35,9 @@ namespace WindowsApplication8
                 string strdir = Context.Parameters["INSTPLACE"];
                 // msiexec is taken from the system directory rather than found through PATH.
                 string sysdir = System.Environment.SystemDirectory.Trim();
-                System.Diagnostics.Process p = System.Diagnostics.Process.Start(sysdir + "\\msiexec.exe", "/i \"" + strdir + "configsec.msi\"");
+                using (System.Diagnostics.Process p = System.Diagnostics.Process.Start(sysdir + "\\msiexec.exe", "/i \"" + strdir + "configsec.msi\""))
+                {
+                }
             }
             catch (System.Exception exc)
             {

@@ -102,7 +102,16 @@ namespace WindowsApplication8
             writeLog("Begin Load Report");
             // InitReport fires inside this call, so the wait form is already closed when Load
             // returns.
-            crReportDocument.Load(reportFileName);
+            try
+            {
+                crReportDocument.Load(reportFileName);
+            }
+            catch
+            {
+                // A failed Load never raises InitReport, so the wait form is closed here.
+                pleaseWaitForm.Close();
+                throw;
+            }
             writeLog("Report Loaded Finished");
 
             if (exceptionCaught == false)
@@ -172,9 +181,8 @@ namespace WindowsApplication8
                         {
                             if (parm.name == pfd.Name)
                             {
-                                // When parsing fails a message is shown and the value stays the
-                                // empty string. It is still added below, because skipParam is only
-                                // set for an unknown kind.
+                                // When parsing fails a message is shown and the parameter is
+                                // skipped, as it is for an unknown kind.
                                 value = "";
                                 skipParam = false;
                                 if (pfd.ParameterValueKind == CrystalDecisions.Shared.ParameterValueKind.BooleanParameter)
@@ -182,6 +190,7 @@ namespace WindowsApplication8
                                     if (!Boolean.TryParse(parm.value, out isBoolean))
                                     {
                                         System.Windows.Forms.MessageBox.Show("Unable to Parse \"" + parm.value + "\" as a Boolean Parameter");                                        
+                                        skipParam = true;
                                     }
                                     else
                                     {
@@ -193,6 +202,7 @@ namespace WindowsApplication8
                                     if (!Decimal.TryParse(parm.value, out isNumber))
                                     {
                                         System.Windows.Forms.MessageBox.Show("Unable to Parse \"" + parm.value + "\" as a Decimal Parameter");
+                                        skipParam = true;
                                     }
                                     else
                                     {
@@ -204,6 +214,7 @@ namespace WindowsApplication8
                                     if (!DateTime.TryParse(parm.value, out isDateTime))
                                     {
                                         System.Windows.Forms.MessageBox.Show("Unable to Parse \"" + parm.value + "\" as a Date Parameter");
+                                        skipParam = true;
                                     }
                                     else
                                     {
@@ -215,6 +226,7 @@ namespace WindowsApplication8
                                     if (!DateTime.TryParse(parm.value, out isDateTime))
                                     {
                                         System.Windows.Forms.MessageBox.Show("Unable to Parse \"" + parm.value + "\" as a DateTime Parameter");
+                                        skipParam = true;
                                     }
                                     else
                                     {
@@ -229,6 +241,7 @@ namespace WindowsApplication8
                                     if (!Decimal.TryParse(parm.value, out isNumber))
                                     {
                                         System.Windows.Forms.MessageBox.Show("Unable to Parse \"" + parm.value + "\" as a Number Parameter");
+                                        skipParam = true;
                                     }
                                     else
                                     {
@@ -246,6 +259,7 @@ namespace WindowsApplication8
                                     if (!DateTime.TryParse(parm.value, out isDateTime))
                                     {
                                         System.Windows.Forms.MessageBox.Show("Unable to Parse \"" + parm.value + "\" as a Time Parameter");
+                                        skipParam = true;
                                     }
                                     else
                                     {

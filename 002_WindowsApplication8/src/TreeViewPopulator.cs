@@ -36,8 +36,8 @@ namespace WindowsApplication8
 	public class PopulateTreeFromDataset
 	{
 		// Given a datatable and associated parent / child / root node descriptions,
-		// build a new treeview to reflect the tree structure rooted by the root text string
-		public static void Populate(string rootNodeText, System.Data.DataTable inDataTable, string nameOfParentColumn,
+		// build a new treeview to reflect the tree structure rooted by the root text string, and return it
+		public static TreeView Populate(string rootNodeText, System.Data.DataTable inDataTable, string nameOfParentColumn,
 			string nameOfKeyColumn, string nameOfTextColumn)
 		{
 			TreeView externalTree = new TreeView();
@@ -48,8 +48,9 @@ namespace WindowsApplication8
 			rootNode.tableIndex = -1;
 
 			BuildTreeNodes(rootNode, externalTree, nameOfParentColumn , nameOfKeyColumn, inDataTable, nameOfTextColumn);
+			externalTree.Nodes.Add(rootNode);
 
-
+			return externalTree;
 		}
 
 		public static void _deleted(TreeView externalTree, IndexedTreeNode inRootNode, System.Data.DataTable inDataTable, string nameOfParentColumn,
