@@ -88,7 +88,6 @@ namespace BusinessObjects.Enterprise.OcaFramework {
             int retries = 0;
             bool res;
             bool moreTry = true;
-            Exception velocityException = new Exception();
             int numofRetries = INVOKE_LOOP_INSANITY;
             if (context["NUM_OF_RETRIES"] != null)
             {
@@ -97,7 +96,7 @@ namespace BusinessObjects.Enterprise.OcaFramework {
                     // A value that is not a boxed int is ignored and the default limit stays.
                     numofRetries = (int)context["NUM_OF_RETRIES"];
                 }
-                catch (Exception ignore) { }
+                catch (Exception) { }
             }
             
             // Tells the manager that the service is in use before any remote work starts.
@@ -128,7 +127,6 @@ namespace BusinessObjects.Enterprise.OcaFramework {
                     state = m_state;
                     ticket = m_failoverticket;
                     stub = m_stub;
-                    velocityException = m_causeOfDeath;
                 }
                 finally
                 {
@@ -286,7 +284,7 @@ namespace BusinessObjects.Enterprise.OcaFramework {
                                 {
                                     waittime = (int)context["WAIT_SECONDS_BETWEEN_RETRIES"];
                                 }
-                                catch (Exception ignore) { }
+                                catch (Exception) { }
                                 if (waittime > 0)
                                 {
                                     LOG.debug("Waiting " + waittime + " seconds before retrying");
@@ -316,7 +314,6 @@ namespace BusinessObjects.Enterprise.OcaFramework {
                             {
                                 m_state = getRecoverState();
                                 m_causeOfDeath = e;
-                                velocityException = e;
                                 res = false;
 
                                 LOG.fatal("invoke(): the service is dead", e);
@@ -394,12 +391,7 @@ namespace BusinessObjects.Enterprise.OcaFramework {
             else
             {
                 LOG.warn("invoke(): irrecoverable Exception", ex);
-                if (ex is System.SystemException)
-                    throw (System.SystemException)ex;
-                else
-                    if (ex is System.ApplicationException)
-                        throw (System.ApplicationException)ex;
-                    else throw ex;
+                throw ex;
             }
         }
 
@@ -407,10 +399,8 @@ namespace BusinessObjects.Enterprise.OcaFramework {
         {
             // Only the exact string "True" disables retries; a missing key or any other value
             // allows them.
-            bool retryAllowed = context["SERVICE_NO_RETRIES"] == null ||
+            return context["SERVICE_NO_RETRIES"] == null ||
                 !Boolean.TrueString.Equals(context["SERVICE_NO_RETRIES"]);
-
-            return retryAllowed;
         }
 
         #endregion
@@ -437,8 +427,7 @@ namespace BusinessObjects.Enterprise.OcaFramework {
         {
             // A stateful service cannot be reconnected without losing its state, so it dies; a
             // stateless one only waits suspended.
-            int state = m_helper.isStateful() ? DEAD : SUSPENDED;
-            return state;
+            return m_helper.isStateful() ? DEAD : SUSPENDED;
         }
 
         //PACKAGE METHODS
@@ -493,7 +482,7 @@ namespace BusinessObjects.Enterprise.OcaFramework {
             m_stub = null;
             m_state = DEAD;
             // The cause is never left null, because invoke() rethrows it.
-            m_causeOfDeath = (cause == null) ? (Exception)new UNKNOWN() : cause;
+            m_causeOfDeath = (cause == null) ? new UNKNOWN() : cause;
         }
 
         // ASSUME LOCKED
@@ -501,7 +490,7 @@ namespace BusinessObjects.Enterprise.OcaFramework {
         {
             m_stub = null;
             m_state = SUSPENDED;
-            m_causeOfDeath = (cause == null) ? (Exception)new UNKNOWN() : cause;
+            m_causeOfDeath = (cause == null) ? new UNKNOWN() : cause;
         }
 
         public virtual bool Dead
@@ -537,7 +526,7 @@ namespace BusinessObjects.Enterprise.OcaFramework {
             {
                 m_helper.release(m_stub);
             }
-            catch (Exception ignore)
+            catch (Exception)
             {}
             m_stub = null;
         }

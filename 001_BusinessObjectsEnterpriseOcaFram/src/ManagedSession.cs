@@ -647,17 +647,17 @@ namespace BusinessObjects.Enterprise.OcaFramework
 
         public void LockRead()
         {
-            m_rwlock.AcquireReaderLock(-1);
+            m_rwlock.AcquireReaderLock(Timeout.Infinite);
         }
 
         public void LockModify()
         {
-            m_rwlock.AcquireWriterLock(-1);
+            m_rwlock.AcquireWriterLock(Timeout.Infinite);
         }
 
         public void LockUpgrade()
         {
-            m_lockCookie = m_rwlock.UpgradeToWriterLock(-1);
+            m_lockCookie = m_rwlock.UpgradeToWriterLock(Timeout.Infinite);
         }
 
         public void LockDowngrade()
@@ -711,8 +711,7 @@ namespace BusinessObjects.Enterprise.OcaFramework
 
         override public Int32 GetHashCode()
         {
-            int hashCode = m_aps.GetHashCode() + m_uri.GetHashCode();
-            return hashCode;
+            return m_aps.GetHashCode() + m_uri.GetHashCode();
         }
 
         ///<summary> Private Methods</summary>
@@ -752,9 +751,7 @@ namespace BusinessObjects.Enterprise.OcaFramework
         {
             ServiceKey key = new ServiceKey(id, service, server, string.Empty, string.Empty, group, groupMode);
 
-            ManagedService ms = (ManagedService)m_services[key];
-
-            return ms;
+            return (ManagedService)m_services[key];
         }
 
         private ManagedService newService(ServerSpec spec, string id, string svc, IHelperFactory helper)
@@ -788,19 +785,19 @@ namespace BusinessObjects.Enterprise.OcaFramework
                 {
                     LOG.warn("get(): failed to validate new service, svc=" + svc +
                              ",spec=" + spec + ",aps=" + m_aps + ",uri=" + m_uri, t);
-                    throw (OCAFrameworkException)t;
+                    throw t;
                 }
                 else if (t is SystemException)
                 {
                     LOG.warn("get(): failed to validate new service, svc=" + svc +
                              ",spec=" + spec + ",aps=" + m_aps + ",uri=" + m_uri, t);
-                    throw (System.SystemException)t;
+                    throw t;
                 }
                 else if (t is ApplicationException)
                 {
                     LOG.warn("get(): failed to validate new service, svc=" + svc +
                              ",spec=" + spec + ",aps=" + m_aps + ",uri=" + m_uri, t);
-                    throw (ApplicationException)t;
+                    throw t;
                 }
                 else
                 {
