@@ -58,8 +58,6 @@ namespace WindowsApplication8
             // log-file errors through it and InitializeComponent has not run yet.
             toolStripStatusLabel1 = new System.Windows.Forms.ToolStripStatusLabel("");
             diag = true;
-            string logfilepath = Environment.GetEnvironmentVariable("Temp");
-            logfilepath += "\\reportmgr.log";
             logFileStream = null;
 
             InitializeComponent();
@@ -164,9 +162,9 @@ namespace WindowsApplication8
                 paramFields = crReportDocument.DataDefinition.ParameterFields;
                 object value;
                 
-                bool isBoolean;
-                DateTime isDateTime;
-                decimal isNumber;
+                bool parsedBoolean;
+                DateTime parsedDateTime;
+                decimal parsedNumber;
                 bool skipParam;
                 // Only parameters of type ReportParameter are filled. Other parameter types keep
                 // their saved values or will be prompted for.
@@ -187,50 +185,50 @@ namespace WindowsApplication8
                                 skipParam = false;
                                 if (pfd.ParameterValueKind == CrystalDecisions.Shared.ParameterValueKind.BooleanParameter)
                                 {
-                                    if (!Boolean.TryParse(parm.value, out isBoolean))
+                                    if (!Boolean.TryParse(parm.value, out parsedBoolean))
                                     {
                                         System.Windows.Forms.MessageBox.Show("Unable to Parse \"" + parm.value + "\" as a Boolean Parameter");                                        
                                         skipParam = true;
                                     }
                                     else
                                     {
-                                        value = isBoolean;
+                                        value = parsedBoolean;
                                     }
                                 }
                                 else if (pfd.ParameterValueKind == CrystalDecisions.Shared.ParameterValueKind.CurrencyParameter)
                                 {
-                                    if (!Decimal.TryParse(parm.value, out isNumber))
+                                    if (!Decimal.TryParse(parm.value, out parsedNumber))
                                     {
                                         System.Windows.Forms.MessageBox.Show("Unable to Parse \"" + parm.value + "\" as a Decimal Parameter");
                                         skipParam = true;
                                     }
                                     else
                                     {
-                                        value = isNumber;
+                                        value = parsedNumber;
                                     }
                                 }
                                 else if (pfd.ParameterValueKind == CrystalDecisions.Shared.ParameterValueKind.DateParameter)
                                 {
-                                    if (!DateTime.TryParse(parm.value, out isDateTime))
+                                    if (!DateTime.TryParse(parm.value, out parsedDateTime))
                                     {
                                         System.Windows.Forms.MessageBox.Show("Unable to Parse \"" + parm.value + "\" as a Date Parameter");
                                         skipParam = true;
                                     }
                                     else
                                     {
-                                        value = isDateTime;
+                                        value = parsedDateTime;
                                     }
                                 }
                                 else if (pfd.ParameterValueKind == CrystalDecisions.Shared.ParameterValueKind.DateTimeParameter)
                                 {
-                                    if (!DateTime.TryParse(parm.value, out isDateTime))
+                                    if (!DateTime.TryParse(parm.value, out parsedDateTime))
                                     {
                                         System.Windows.Forms.MessageBox.Show("Unable to Parse \"" + parm.value + "\" as a DateTime Parameter");
                                         skipParam = true;
                                     }
                                     else
                                     {
-                                        value = isDateTime;
+                                        value = parsedDateTime;
                                     }
                                 }
                                 else if (pfd.ParameterValueKind == CrystalDecisions.Shared.ParameterValueKind.NumberParameter)
@@ -238,14 +236,14 @@ namespace WindowsApplication8
                                     // Number and Currency both parse as decimal with the current
                                     // culture, so "1,5" and "1.5" read differently depending on
                                     // the regional settings.
-                                    if (!Decimal.TryParse(parm.value, out isNumber))
+                                    if (!Decimal.TryParse(parm.value, out parsedNumber))
                                     {
                                         System.Windows.Forms.MessageBox.Show("Unable to Parse \"" + parm.value + "\" as a Number Parameter");
                                         skipParam = true;
                                     }
                                     else
                                     {
-                                        value = isNumber;
+                                        value = parsedNumber;
                                     }
                                 }
                                 else if (pfd.ParameterValueKind == CrystalDecisions.Shared.ParameterValueKind.StringParameter)
@@ -256,14 +254,14 @@ namespace WindowsApplication8
                                 {
                                     // Time values go through DateTime.TryParse, so "14:30" becomes
                                     // today's date at 14:30.
-                                    if (!DateTime.TryParse(parm.value, out isDateTime))
+                                    if (!DateTime.TryParse(parm.value, out parsedDateTime))
                                     {
                                         System.Windows.Forms.MessageBox.Show("Unable to Parse \"" + parm.value + "\" as a Time Parameter");
                                         skipParam = true;
                                     }
                                     else
                                     {
-                                        value = isDateTime;
+                                        value = parsedDateTime;
                                     }
                                 }
                                 else

@@ -71,7 +71,7 @@ namespace WindowsApplication8
 
 		// Recursive routine to iterate through the DataTable 
 		// and add all it's nodes to the tree
-		private static void BuildTreeNodes(IndexedTreeNode baseNode, TreeView treeViewUnit,
+		private static void BuildTreeNodes(IndexedTreeNode baseNode, TreeView treeView,
 			string parentColumn, string keyColumn, System.Data.DataTable table, string textColumn )
 		{
 			
@@ -85,17 +85,17 @@ namespace WindowsApplication8
 				// recurses until the stack overflows.
 				if ((int)( row[parentColumn] ) == baseNode.tableIndex)
 				{
-					IndexedTreeNode stackNode = new IndexedTreeNode((string)row[textColumn],
+					IndexedTreeNode childNode = new IndexedTreeNode((string)row[textColumn],
 						(int)row[keyColumn],true);
 
 					// Both image indexes are set so the node keeps the same icon when selected.
-					stackNode.SelectedImageIndex = 6;
-					stackNode.ImageIndex = 6;
+					childNode.SelectedImageIndex = 6;
+					childNode.ImageIndex = 6;
 					// The child is attached before recursing, so its own children are added
 					// beneath it already in place.
-					baseNode.Nodes.Add(stackNode);
+					baseNode.Nodes.Add(childNode);
 
-					BuildTreeNodes(stackNode, treeViewUnit, parentColumn, keyColumn, table,  textColumn);
+					BuildTreeNodes(childNode, treeView, parentColumn, keyColumn, table,  textColumn);
 				}
 			}
 		}
